@@ -7,7 +7,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, NotEditable = 8, HideAndDontSave = 61 }
+    public enum HideFlags { NotEditable = 8, HideAndDontSave = 61 }
 
     public class Object
     {

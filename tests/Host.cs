@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using PieceMove;
 using UnityEngine;
 
 // Resets the world and the plug-in's static state between tests, then loads the plug-in again.
@@ -26,6 +27,24 @@ public static class Host
     {
         GameObject piece = World.AddPiece(name, category, new Vector3(4 * Resources.FindObjectsOfTypeAll(typeof(Piece)).Length, 0.5f, 5));
         World.StandBefore(piece, distance);
+        return piece;
+    }
+
+    // A wood_beam picked up with the default hotkey.
+    public static GameObject Carried(string config = null)
+    {
+        Load(config);
+        GameObject piece = PieceInFront("wood_beam");
+        World.Press("v");
+        return piece;
+    }
+
+    // A piece given a fall controller 5 m up, after it has landed.
+    public static GameObject Landed(string name)
+    {
+        GameObject piece = World.AddPiece(name, Piece.PieceCategory.Building, new Vector3(0, 5, 5));
+        piece.AddComponent<FallPieceObject>();
+        World.Land(piece);
         return piece;
     }
 }

@@ -40,9 +40,7 @@ public class JobTests
     [Fact]
     public void MovePieceObject_StepsTowardViewPointAndTurnsWithScroll()
     {
-        Host.Load("Move_Speed = 2");
-        GameObject piece = Host.PieceInFront("wood_beam");
-        World.Press("v");
+        GameObject piece = Host.Carried("Move_Speed = 2");
         World.camera.transform.rotation = Quaternion.identity;
         WearNTear wear = piece.GetComponent<WearNTear>();
         wear.m_support = 0;
@@ -60,9 +58,7 @@ public class JobTests
     [Fact]
     public void Update_DropsPieceOnKeyUp()
     {
-        Host.Load();
-        GameObject piece = Host.PieceInFront("wood_beam");
-        World.Press("v");
+        GameObject piece = Host.Carried();
         World.Release("v");
         Assert.False(piece.GetComponent<MovePieceObject>());
         Assert.True(piece.GetComponent<FallPieceObject>());
@@ -71,9 +67,7 @@ public class JobTests
     [Fact]
     public void FallPieceObject_WaitsThenLandsWithZdoSupportAndEffect()
     {
-        Host.Load();
-        GameObject piece = Host.PieceInFront("wood_beam");
-        World.Press("v");
+        GameObject piece = Host.Carried();
         World.camera.transform.rotation = Quaternion.identity;
         Input.scroll = 1;
         Frame.Run(100);
@@ -88,8 +82,9 @@ public class JobTests
         Assert.Equal(piece.transform.position, piece.GetComponent<ZNetView>().m_zdo.position);
         Assert.Equal(40f, piece.GetComponent<ZNetView>().m_zdo.rotation.eulerAngles.y, 3);
         Assert.Equal(100f, piece.GetComponent<WearNTear>().m_support);
-        GameObject effect = Resources.FindObjectsOfTypeAll(typeof(GameObject)).Cast<GameObject>().Last(o => o.name == "fx_dragon_land");
-        Assert.Equal(new[] { "poff_ring 0.3", "pebbles 0.3" }, effect.GetComponentsInChildren<ParticleSystem>().Select(p => $"{p.name} {p.transform.localScale.x}"));
+        ParticleSystem[] particles = Resources.FindObjectsOfTypeAll(typeof(GameObject)).Cast<GameObject>().Last(o => o.name == "fx_dragon_land").GetComponentsInChildren<ParticleSystem>();
+        Assert.Equal(new[] { "poff_ring", "pebbles" }, particles.Select(p => p.name));
+        Assert.All(particles, p => Assert.Equal(0.3f, p.transform.localScale.x));
     }
 
     [Fact]
@@ -174,9 +169,7 @@ public class RuleTests
     [Fact]
     public void Update_DropsPieceWhenHammerPutAway()
     {
-        Host.Load();
-        GameObject piece = Host.PieceInFront("wood_beam");
-        World.Press("v");
+        GameObject piece = Host.Carried();
         World.player.m_rightItem = null;
         Frame.Run();
         Assert.False(piece.GetComponent<MovePieceObject>());
@@ -186,9 +179,7 @@ public class RuleTests
     [Fact]
     public void MovePieceObject_NeverBelowGround()
     {
-        Host.Load();
-        GameObject piece = Host.PieceInFront("wood_beam");
-        World.Press("v");
+        GameObject piece = Host.Carried();
         World.camera.transform.rotation = Quaternion.Euler(90, 0, 0);
         Frame.Run(100);
         Assert.Equal(0f, piece.transform.position.y);
@@ -207,9 +198,7 @@ public class RuleTests
     public void FallPieceObject_PadsLandingByName(string name, float padding)
     {
         Host.Load();
-        GameObject piece = World.AddPiece(name, Piece.PieceCategory.Building, new Vector3(0, 5, 5));
-        piece.AddComponent<FallPieceObject>();
-        World.Land(piece);
+        GameObject piece = Host.Landed(name);
         Assert.Equal(0.5f + padding, piece.transform.position.y, 4);
     }
 
@@ -218,9 +207,7 @@ public class RuleTests
     {
         Host.Load();
         World.AddPiece("stone_floor", Piece.PieceCategory.Building, new Vector3(0, 0.5f, 5));
-        GameObject piece = World.AddPiece("chest", Piece.PieceCategory.Furniture, new Vector3(0, 5, 5));
-        piece.AddComponent<FallPieceObject>();
-        World.Land(piece);
+        GameObject piece = Host.Landed("chest");
         Assert.Equal(1.5f, piece.transform.position.y, 4);
     }
 
@@ -228,9 +215,7 @@ public class RuleTests
     public void FallPieceObject_NoEffectWhenDisabled()
     {
         Host.Load("Disable_SpecialEffect = true");
-        GameObject piece = World.AddPiece("chest", Piece.PieceCategory.Furniture, new Vector3(0, 5, 5));
-        piece.AddComponent<FallPieceObject>();
-        World.Land(piece);
+        GameObject piece = Host.Landed("chest");
         Assert.False(piece.GetComponent<FallPieceObject>());
         Assert.Single(Resources.FindObjectsOfTypeAll(typeof(GameObject)), o => o.name == "fx_dragon_land");
     }
