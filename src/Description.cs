@@ -57,7 +57,7 @@ namespace PieceMove
             moveMaxDistance = Catch_Distance.Value;
             if (Mod_Enabled.Value) 
             {
-                // Patches are applied only when the mod is enabled. Update still runs either way.
+                // Patches are applied only when the mod is enabled, and Update does nothing when it is not.
                 Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
             }
         }
@@ -67,7 +67,7 @@ namespace PieceMove
         private void Update()
         {
             var player = Player.m_localPlayer;
-            if (player)
+            if (player && Mod_Enabled.Value)
             {
                 var rightItem = player.GetRightItem();
                 // With Need_Hammer on, a grab needs the hotkey pressed this frame, nothing already
@@ -192,9 +192,9 @@ namespace PieceMove
             {
                 MonoBehaviour.print($"Destroyed {__instance.name}");
 
-                var qpieceMove = __instance.gameObject.GetComponent<FallPieceObject>();
-                var qpieceMove2 = __instance.gameObject.GetComponent<MovePieceObject>();
-                var qpieceBind = __instance.gameObject.GetComponent<BindObjectToAnother>();
+                var qpieceMove = __instance.gameObject.GetComponentInChildren<FallPieceObject>();
+                var qpieceMove2 = __instance.gameObject.GetComponentInChildren<MovePieceObject>();
+                var qpieceBind = __instance.gameObject.GetComponentInChildren<BindObjectToAnother>();
                 if (qpieceMove || qpieceMove2 || qpieceBind)
                 {
                     __result = false;

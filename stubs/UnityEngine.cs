@@ -90,6 +90,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() where T : Component => components.OfType<T>().FirstOrDefault();
         public T GetComponentInParent<T>() where T : Component => GetComponent<T>() ?? transform.parent?.gameObject.GetComponentInParent<T>();
+        public T GetComponentInChildren<T>() where T : Component => GetComponentsInChildren<T>().FirstOrDefault();
         public T[] GetComponentsInChildren<T>() where T : Component => Descendants().SelectMany(g => g.components.OfType<T>()).ToArray();
 
         internal List<GameObject> Children() => all.OfType<GameObject>().Where(g => g.transform.parent == transform).ToList();

@@ -221,12 +221,15 @@ public class RuleTests
     }
 
     [Fact]
-    public void Awake_PatchesOnlyWhenEnabled()
+    public void Awake_PatchesAndGrabsOnlyWhenEnabled()
     {
         int Prefixes() => Harmony.GetPatchInfo(typeof(WearNTear).GetMethod("CanBeRemoved"))?.Prefixes.Count ?? 0;
         int before = Prefixes();
         Host.Load("Mod_Enable = false");
         Assert.Equal(before, Prefixes());
+        GameObject piece = Host.PieceInFront("wood_beam");
+        World.Press("v");
+        Assert.False(piece.GetComponent<MovePieceObject>());
         Host.Load();
         Assert.Equal(before + 1, Prefixes());
     }
