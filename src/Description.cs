@@ -87,7 +87,7 @@ namespace PieceMove
                     {
                         // Ship, karve and raft pieces are never grabbed, whatever their category.
                         if (raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("ship") || raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("karve") || raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("raft")) return;
-                        bool Catch_Allowed = true;
+                        bool Catch_Blocked = true;
 
                         // A piece can only be picked up when its category appears in
                         // Allowed_Categories. An empty list blocks every grab.
@@ -95,10 +95,10 @@ namespace PieceMove
                         {
                             if (raycastHit.collider.gameObject.GetComponentInParent<Piece>().m_category == Category) 
                             {
-                                Catch_Allowed = false;
+                                Catch_Blocked = false;
                             }
                         }
-                        if (Catch_Allowed) return;
+                        if (Catch_Blocked) return;
 
                         holdingObject = raycastHit.collider.gameObject;
                         var fallscript = holdingObject.GetComponent<FallPieceObject>();
@@ -154,10 +154,10 @@ namespace PieceMove
         {
             // Every object is scanned so that controllers left on pieces do not outlive the
             // plugin.
-            List<GameObject> Pieces = GetAllObjectsOnlyInScene();
-            if (Pieces.Count > 0)
+            List<GameObject> Scene_Objects = GetAllObjectsOnlyInScene();
+            if (Scene_Objects.Count > 0)
             {
-                foreach (GameObject P in Pieces)
+                foreach (GameObject P in Scene_Objects)
                 {
                     if (P.GetComponent<FallPieceObject>())
                     {
@@ -192,10 +192,10 @@ namespace PieceMove
             {
                 MonoBehaviour.print($"Destroyed {__instance.name}");
 
-                var qpieceMove = __instance.gameObject.GetComponentInChildren<FallPieceObject>();
-                var qpieceMove2 = __instance.gameObject.GetComponentInChildren<MovePieceObject>();
-                var qpieceBind = __instance.gameObject.GetComponentInChildren<BindObjectToAnother>();
-                if (qpieceMove || qpieceMove2 || qpieceBind)
+                var fallController = __instance.gameObject.GetComponentInChildren<FallPieceObject>();
+                var moveController = __instance.gameObject.GetComponentInChildren<MovePieceObject>();
+                var bindController = __instance.gameObject.GetComponentInChildren<BindObjectToAnother>();
+                if (fallController || moveController || bindController)
                 {
                     __result = false;
                     return false;
@@ -266,8 +266,8 @@ namespace PieceMove
         /// A pillar match returns at once, so the poles, beams and similar list below is never
         /// checked for it.
         /// </summary>
-        private static List<string> debugList1 = new List<string>() { "pillar" }; // objects that get extra height padding
-        private static List<string> debugList2 = new List<string>() { "pole", "beam", "gate", "roof" , "door" , "grate" }; // objects that get extra height padding
+        private static List<string> pillarNames = new List<string>() { "pillar" }; // objects that get extra height padding
+        private static List<string> paddedNames = new List<string>() { "pole", "beam", "gate", "roof" , "door" , "grate" }; // objects that get extra height padding
 
         private float x;
         private float y;
@@ -297,7 +297,7 @@ namespace PieceMove
             }
             else
             {
-                foreach (string b in debugList1) // pillars (roof support)
+                foreach (string b in pillarNames) // pillars (roof support)
                 {
                     if (p.name.ToLower().Contains(b))
                     {
@@ -305,7 +305,7 @@ namespace PieceMove
                         return;
                     }
                 }
-                foreach (string b in debugList2) // poles, beams, gates, roofs, doors
+                foreach (string b in paddedNames) // poles, beams, gates, roofs, doors
                 {
                     // Names that also contain cross, wall, roof_top or corner get no padding even
                     // when they match a word here.
@@ -390,14 +390,14 @@ namespace PieceMove
 
                         foreach (ParticleSystem particleSystem in Visual_Effect.GetComponentsInChildren<ParticleSystem>())
                         {
-                            string tehName = particleSystem.name.ToLower();
-                            if ((tehName.Contains("poff_ring") || tehName.Contains("pebbles")) && !All_Particles.Contains(particleSystem)) All_Particles.Add(particleSystem);
-                            if (tehName.Contains("rocks")) UnityEngine.Object.Destroy(particleSystem);
+                            string particleName = particleSystem.name.ToLower();
+                            if ((particleName.Contains("poff_ring") || particleName.Contains("pebbles")) && !All_Particles.Contains(particleSystem)) All_Particles.Add(particleSystem);
+                            if (particleName.Contains("rocks")) UnityEngine.Object.Destroy(particleSystem);
                         }
 
-                        foreach (ParticleSystem Test in All_Particles)
+                        foreach (ParticleSystem particle in All_Particles)
                         {
-                            Test.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
+                            particle.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
                         }
                     }
                     // Removing this component also lifts the removal block in CanbeRemoved_Patch.
