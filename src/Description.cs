@@ -83,7 +83,7 @@ namespace PieceMove
                     Physics.Raycast(GameCamera.instance.transform.position, GameCamera.instance.transform.forward, out var raycastHit, Mathf.Infinity, Script_Layermask);
                     // The ray has no length limit and only the layers in Script_Layermask.
                     // Distance is measured from the hit point to the player, not to the camera.
-                    if (raycastHit.collider && (bool)raycastHit.collider.gameObject.GetComponentInParent<Piece>() && Vector3.Distance(raycastHit.point, player.transform.position) <= moveMaxDistance)
+                    if (raycastHit.collider && raycastHit.collider.gameObject.GetComponentInParent<Piece>() && Vector3.Distance(raycastHit.point, player.transform.position) <= moveMaxDistance)
                     {
                         // Ship, karve and raft pieces are never grabbed, whatever their category.
                         if (raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("ship") || raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("karve") || raycastHit.collider.gameObject.GetComponentInParent<Piece>().name.ToLower().Contains("raft")) return;
