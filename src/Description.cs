@@ -43,8 +43,7 @@ namespace PieceMove
             // Categories are matched by substring after lower-casing, so spacing and case in the
             // option do not matter. Unknown words are ignored, and a repeated word adds the
             // category twice.
-            string[] Split = Allowed_Categories_Option.Value.Split(',');
-            foreach (string Option in Split) 
+            foreach (string Option in Allowed_Categories_Option.Value.Split(',')) 
             {
                 if (Option.ToLower().Contains("misc")) Allowed_Categories.Add(Piece.PieceCategory.Misc);
                 if (Option.ToLower().Contains("crafting")) Allowed_Categories.Add(Piece.PieceCategory.Crafting);
@@ -428,12 +427,10 @@ namespace PieceMove
         }
         private void Update()
         {
-            var addition = angle * 1000;
-            var point = main.transform.position + addition;
+            var point = main.transform.position + angle * 1000;
             // Moving toward a point 1000 units along the direction, capped at distance, places the
             // bound piece exactly distance away, provided distance is under 1000.
-            var point2 = Vector3.MoveTowards(main.transform.position, point, distance);
-            bindObject.transform.position = point2;
+            bindObject.transform.position = Vector3.MoveTowards(main.transform.position, point, distance);
             bindObject.GetComponentInParent<WearNTear>().m_support = 100;
 
             var axis = Input.GetAxis("Mouse ScrollWheel");
